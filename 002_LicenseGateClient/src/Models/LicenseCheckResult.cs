@@ -13,7 +13,7 @@ public sealed record LicenseCheckResult(LicenseCheckOutcome Outcome, LicenseGran
     /// <summary>
     /// Gets a value indicating whether the license was authorized and a grant is present.
     /// </summary>
-    public bool IsValid => Outcome == LicenseCheckOutcome.Authorized && Grant is not null;
+    public bool IsValid => Outcome == LicenseCheckOutcome.Valid && Grant is not null;
 
     /// <summary>
     /// Creates a failed result without a grant.

@@ -196,7 +196,7 @@ public sealed class LicenseApiClient : ILicenseApiClient
         }
 
         // Valid=true with any other status is contradictory and is not taken as approval.
-        if (body.Status != LicenseValidationStatus.Valid)
+        if (body.Status != LicenseValidationStatus.Active)
         {
             return this.Incomplete("statut incohérent");
         }

@@ -136,7 +136,7 @@ public sealed class RemoteProgramVerifier : IProgramVerifier
             // folder just handed over.
             validatingStream = null;
             session = string.Empty;
-            return new ExecutableVerification(ExecutableCheckStatus.Ok, "Programme téléchargé et vérifié.", verified);
+            return new ExecutableVerification(ExecutableCheckStatus.Valid, "Programme téléchargé et vérifié.", verified);
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
