@@ -8,9 +8,9 @@ namespace LicenseGate.Tests.Client;
 
 /// <summary>
 /// C4 : AccessGate.AuthorizeLaunchAsync sur le vrai RemoteProgramVerifier et le vrai
-/// RemoteProgramsClient, le blob chiffré servi par le handler du test.
+/// RemoteProgramsClient, le blob chiffré servi par le handler du test ; puis ProgramLauncher.
 /// </summary>
-public class LaunchAuthorizationTests : IDisposable
+public class LaunchTests : IDisposable
 {
     private readonly TempFolder _temp = new();
     private readonly FakeLicenseServer _server = new();
@@ -75,6 +75,40 @@ public class LaunchAuthorizationTests : IDisposable
         Assert.Equal(expected == AccessState.Authorized, authorization.IsGranted);
         Assert.Null(authorization.Executable?.LaunchToken);
     }
+
+    [Fact]
+    public async Task LauncherPassesTokenAndServerThenDeletesTheSessionFolder()
+    {
+        LaunchAuthorization authorization = await AuthorizeAsync();
+        string session = Path.GetDirectoryName(authorization.Executable!.FullPath)!;
+        File.SetUnixFileMode(authorization.Executable.FullPath, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+
+        LaunchResult result = Launcher().Launch(authorization);
+
+        Assert.True(result.Success, result.Message);
+        for (int i = 0; i < 100 && Directory.Exists(session); i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.False(Directory.Exists(session));
+        Assert.Equal("--licensegate-token=lgt_jeton-1 --licensegate-server=http://localhost:5080",
+            File.ReadAllText(Path.Combine(_temp.Path, "arguments.txt")).Trim());
+    }
+
+    [Fact]
+    public async Task LauncherFailsOnAMissingFileAndReleasesTheAuthorization()
+    {
+        LaunchAuthorization authorization = await AuthorizeAsync();
+        File.Delete(authorization.Executable!.FullPath);
+
+        LaunchResult result = Launcher().Launch(authorization);
+
+        Assert.False(result.Success);
+        Assert.Empty(Directory.EnumerateDirectories(_temp.Path));
+    }
+
+    private static ProgramLauncher Launcher() =>
+        new("http://localhost:5080", NullLogger<ProgramLauncher>.Instance);
 
     public void Dispose() => _temp.Dispose();
 }
