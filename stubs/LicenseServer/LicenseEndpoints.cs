@@ -17,7 +17,7 @@ public static class LicenseEndpoints
             }
             if (request.DurationHours is not null && request.ExpiresAtUtc is not null)
             {
-                return BadRequest("Indiquez une durée ou une date d'expiration, pas les deux.");
+                return LicenseServerApp.BadRequest("Indiquez une durée ou une date d'expiration, pas les deux.");
             }
 
             DateTimeOffset now = time.GetUtcNow();
@@ -25,7 +25,7 @@ public static class LicenseEndpoints
                 ?? now.AddHours(request.DurationHours ?? LicenseConstants.DefaultDurationHours);
             if (expires <= now || expires > now.AddHours(LicenseConstants.MaxDurationHours))
             {
-                return BadRequest("La date d'expiration doit être dans le futur et à moins d'un an.");
+                return LicenseServerApp.BadRequest("La date d'expiration doit être dans le futur et à moins d'un an.");
             }
 
             var license = new StoredLicense
@@ -101,9 +101,6 @@ public static class LicenseEndpoints
         Notes = license.Notes,
         ServerTimeUtc = now,
     };
-
-    private static IResult BadRequest(string message) =>
-        LicenseServerApp.Error(StatusCodes.Status400BadRequest, "invalid_request", message);
 
     private static IResult NotFound() =>
         LicenseServerApp.Error(StatusCodes.Status404NotFound, "not_found", "Licence introuvable.");

@@ -43,13 +43,16 @@ public static class LicenseServerApp
     public static IResult Error(int status, string error, string message) =>
         Results.Json(new ErrorResponse { Error = error, Message = message }, statusCode: status);
 
+    public static IResult BadRequest(string message) =>
+        Error(StatusCodes.Status400BadRequest, "invalid_request", message);
+
     /// <summary>400 avec le premier message des DataAnnotations du DTO, ou null s'il est valide.</summary>
     public static IResult? Invalid(object request)
     {
         var results = new List<ValidationResult>();
         return Validator.TryValidateObject(request, new ValidationContext(request), results, validateAllProperties: true)
             ? null
-            : Error(StatusCodes.Status400BadRequest, "invalid_request", results[0].ErrorMessage ?? "Requête invalide.");
+            : BadRequest(results[0].ErrorMessage ?? "Requête invalide.");
     }
 
     /// <summary>Routes sous licence : le stand-in refuse toujours.</summary>

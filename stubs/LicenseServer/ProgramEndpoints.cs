@@ -2,7 +2,6 @@
 // programme reçu est déchiffré et contrôlé, puis seules ses métadonnées sont gardées : aucun
 // téléchargement n'est jamais servi.
 using System.Globalization;
-using System.Security.Cryptography;
 using LicenseGate.Shared.Constants;
 using LicenseGate.Shared.Crypto;
 using LicenseGate.Shared.DTOs;
@@ -24,7 +23,7 @@ public static class ProgramEndpoints
         {
             if (!ProgramFileNames.IsValid(fileName))
             {
-                return BadRequest("Nom de programme invalide.");
+                return LicenseServerApp.BadRequest("Nom de programme invalide.");
             }
 
             string sha256 = request.Headers[ApiRoutes.Sha256Header].ToString();
@@ -36,7 +35,7 @@ public static class ProgramEndpoints
                     out int keyLength)
                 || keyLength != ProgramCipher.KeySize)
             {
-                return BadRequest("En-têtes du programme absents ou invalides.");
+                return LicenseServerApp.BadRequest("En-têtes du programme absents ou invalides.");
             }
 
             // Kestrel's body limit is raised to the same bound, so a longer body fails while read.
@@ -49,9 +48,9 @@ public static class ProgramEndpoints
             await request.Body.CopyToAsync(body, cancellationToken);
             if (!ProgramCipher.TryDecrypt(body.ToArray(), key, out byte[] plain)
                 || plain.LongLength != plainSize
-                || !FileSha256.HexEquals(sha256, Convert.ToHexString(SHA256.HashData(plain))))
+                || !FileSha256.HexEquals(sha256, await FileSha256.ComputeHexAsync(new MemoryStream(plain), cancellationToken)))
             {
-                return BadRequest("Le programme reçu ne correspond pas à sa taille ou à son empreinte.");
+                return LicenseServerApp.BadRequest("Le programme reçu ne correspond pas à sa taille ou à son empreinte.");
             }
 
             var program = new ProgramInfoResponse
@@ -78,7 +77,4 @@ public static class ProgramEndpoints
                 : LicenseServerApp.Error(StatusCodes.Status404NotFound, "not_found", "Programme introuvable.");
         });
     }
-
-    private static IResult BadRequest(string message) =>
-        LicenseServerApp.Error(StatusCodes.Status400BadRequest, "invalid_request", message);
 }
