@@ -60,8 +60,10 @@ try
     Console.WriteLine($"Programme {fileName} supprimé.");
     return 0;
 }
-catch (AdminApiException exception)
+catch (Exception exception) when (exception is AdminApiException or ArgumentException or FormatException
+                                      or IOException or UnauthorizedAccessException or HttpRequestException)
 {
+    // A refused URL, a missing file or an unreachable server is reported like an API error.
     Console.Error.WriteLine($"Erreur : {exception.Message}");
     return 1;
 }

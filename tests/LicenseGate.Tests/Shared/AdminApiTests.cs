@@ -1,3 +1,4 @@
+using System.Reflection;
 using LicenseGate.Client.Models;
 using LicenseGate.Client.Services;
 using LicenseGate.Shared.Admin;
@@ -65,6 +66,17 @@ public class AdminApiTests(StubServerFixture server) : IClassFixture<StubServerF
         Assert.Equal("Clé d'administration refusée.", refused.Message);
         Assert.Equal("La durée doit être comprise entre 1 heure et 1 an.", zeroHours.Message);
         Assert.Throws<ArgumentException>(() => new AdminApiClient(new Uri("http://licences.example.com"), "cle"));
+    }
+
+    [Fact]
+    public void ExampleWithAMissingFileExitsWithOne()
+    {
+        string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".exe");
+
+        object? exitCode = Assembly.Load("AdminExample").EntryPoint!.Invoke(null,
+            [new[] { server.Url.ToString(), StubServerFixture.AdminKey, missing }]);
+
+        Assert.Equal(1, exitCode);
     }
 
     [Fact]
