@@ -5,7 +5,7 @@ public static class ApiRoutes
 {
     public const string Health = "/api/health";
 
-    // Étape 2 : validation et création de licences.
+    // Validation et création de licences.
     public const string Validate = "/api/license/validate";
     public const string Create = "/api/license/create";
     public const string Revoke = "/api/license/revoke";

@@ -3,7 +3,7 @@ using LicenseGate.Shared.Enums;
 
 namespace LicenseGate.Shared.DTOs;
 
-// Étape 2 : validation et création de licences.
+// Validation et création de licences.
 
 public sealed class ValidateLicenseRequest
 {
