@@ -1,9 +1,9 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using LicenseGate.Shared.Constants;
+using LicenseGate.Shared.Crypto;
 using LicenseGate.Shared.DTOs;
 using Microsoft.Extensions.Logging;
 
@@ -38,7 +38,7 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
     /// 200 MiB, i.e. 209,715,200 bytes; the same bound applies to listed sizes and to download
     /// bodies.
     /// </summary>
-    private const long MaxProgramSizeBytes = 200L * 1024 * 1024;
+    private const long MaxProgramSizeBytes = ProgramFileNames.MaxSizeBytes;
 
     private readonly HttpClient m_httpClient;
     private readonly ILogger<RemoteProgramsClient> m_logger;
@@ -61,13 +61,11 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
         {
             // ConfigureAwait(false) means continuations do not resume on the WPF dispatcher
             // thread.
-            ConfiguredTaskAwaitable<HttpResponseMessage> sendAwaitable =
-                m_httpClient.PostAsJsonAsync(
-                    "/api/license/programs",
-                    new LicensedProgramsRequest { Key = licenseKey },
-                    JsonOptions,
-                    cancellationToken).ConfigureAwait(false);
-            using HttpResponseMessage response = await sendAwaitable;
+            using HttpResponseMessage response = await m_httpClient.PostAsJsonAsync(
+                "/api/license/programs",
+                new LicensedProgramsRequest { Key = licenseKey },
+                JsonOptions,
+                cancellationToken).ConfigureAwait(false);
 
             RemoteOutcome outcome = Map(response.StatusCode);
             if (outcome != RemoteOutcome.Ok)
@@ -76,10 +74,9 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
                 return new RemoteListResult(outcome, Array.Empty<RemoteProgram>());
             }
 
-            ConfiguredTaskAwaitable<List<ProgramInfoResponse>?> readAwaitable =
-                response.Content.ReadFromJsonAsync<List<ProgramInfoResponse>>(JsonOptions, cancellationToken)
-                    .ConfigureAwait(false);
-            List<ProgramInfoResponse>? items = await readAwaitable;
+            List<ProgramInfoResponse>? items = await response.Content
+                .ReadFromJsonAsync<List<ProgramInfoResponse>>(JsonOptions, cancellationToken)
+                .ConfigureAwait(false);
             // A JSON body of literal null deserialises to null.
             if (items is null)
             {
@@ -132,10 +129,9 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
 
             // ResponseHeadersRead keeps the body unbuffered. The status, hash, key and length are
             // all validated before any byte reaches the destination.
-            ConfiguredTaskAwaitable<HttpResponseMessage> sendAwaitable =
-                m_httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken)
-                    .ConfigureAwait(false);
-            using HttpResponseMessage response = await sendAwaitable;
+            using HttpResponseMessage response = await m_httpClient
+                .SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken)
+                .ConfigureAwait(false);
 
             RemoteOutcome outcome = Map(response.StatusCode);
             if (outcome != RemoteOutcome.Ok)
@@ -165,7 +161,7 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
 
             // Plafond du corps brut : l'en-tête de longueur seul est ignorable par un peer
             // malveillant, donc contrôle dur pendant le flux.
-            const long maxBody = MaxProgramSizeBytes + 28L;
+            const long maxBody = MaxProgramSizeBytes + ProgramCipher.Overhead;
             // Content-Length is optional and only checked when present, so the read loop below
             // enforces the same cap. The body may exceed MaxProgramSizeBytes by 28 bytes.
             if (response.Content.Headers.ContentLength is > maxBody)
@@ -173,9 +169,7 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
                 return new RemoteDownloadResult(RemoteOutcome.InvalidResponse, null);
             }
 
-            ConfiguredTaskAwaitable<Stream> streamAwaitable =
-                response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
-            await using Stream body = await streamAwaitable;
+            await using Stream body = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
 
             byte[] buffer = new byte[81920];
             long total = 0;
@@ -214,7 +208,7 @@ public sealed class RemoteProgramsClient : IRemoteProgramsClient
             // Base64url characters make this throw FormatException. A valid Base64 string that
             // decodes to anything other than 32 bytes is also refused.
             byte[] raw = Convert.FromBase64String(value);
-            if (raw.Length != 32)
+            if (raw.Length != ProgramCipher.KeySize)
             {
                 return false;
             }
