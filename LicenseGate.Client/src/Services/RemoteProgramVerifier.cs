@@ -76,7 +76,7 @@ public sealed class RemoteProgramVerifier : IProgramVerifier
             if (download.Outcome != RemoteOutcome.Ok)
             {
                 _logger.LogWarning("Téléchargement refusé ou échoué : {Outcome}.", download.Outcome);
-                var severity = download.Outcome switch
+                var message = download.Outcome switch
                 {
                     RemoteOutcome.LicenseRefused => "Le serveur a refusé la clé. Lancement refusé.",
                     RemoteOutcome.NotFound => $"« {program.FileName} » n'est plus disponible sur le serveur.",
@@ -84,7 +84,7 @@ public sealed class RemoteProgramVerifier : IProgramVerifier
                     RemoteOutcome.ServerUnavailable => "Téléchargement interrompu : serveur injoignable. Réessayez.",
                     _ => "Réponse du serveur invalide. Lancement refusé.",
                 };
-                return new ExecutableVerification(ExecutableCheckStatus.DownloadFailed, severity, null);
+                return new ExecutableVerification(ExecutableCheckStatus.DownloadFailed, message, null);
             }
 
             // A content key means the payload is encrypted; the plaintext is written under the

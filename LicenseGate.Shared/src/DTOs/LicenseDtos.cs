@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using LicenseGate.Shared.Constants;
 using LicenseGate.Shared.Enums;
 
 namespace LicenseGate.Shared.DTOs;
@@ -33,10 +34,10 @@ public sealed class CreateLicenseRequest
     public DateTimeOffset? ExpiresAtUtc { get; init; }
     [Range(1, 1000)]
     public int? DeviceLimit { get; init; }
-    [StringLength(500)]
+    [StringLength(LicenseConstants.MaxNotesLength)]
     public string? Notes { get; init; }
     [Required(AllowEmptyStrings = false, ErrorMessage = "Le créateur est obligatoire.")]
-    [StringLength(100)]
+    [StringLength(LicenseConstants.MaxCreatedByLength)]
     public string CreatedBy { get; init; } = string.Empty;
 }
 
